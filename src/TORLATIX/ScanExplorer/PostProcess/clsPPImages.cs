@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using TORLATIX.Core;
-using sePostProcess;
 using TORLATIX.ScanEx.Base;
 
 

@@ -1,3 +1,5 @@
+using TORLATIX.ScanEx.Base;
+
 namespace TORLATIX.ScanExplorer.PostProcess
 {
     /// <summary>

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Collections;
+using TORLATIX.ScanEx.Base;
 
 namespace TORLATIX.ScanExplorer.PostProcess
 {

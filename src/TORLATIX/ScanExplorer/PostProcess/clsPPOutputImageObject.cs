@@ -1,4 +1,5 @@
 using System.Drawing;
+using TORLATIX.ScanEx.Base;
 
 namespace TORLATIX.ScanExplorer.PostProcess
 {
