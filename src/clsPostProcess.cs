@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using TORLATIX.Core;
 using TORLATIX.Tech;
 using TORLATIX.ScanEx.Base;
+using TORLATIX.ScanExplorer.PostProcess;
 
 public class clsPostProcess
 {
@@ -186,13 +187,12 @@ public class clsPostProcess
             m_queueSA.Produce(new clsBMP(m_filelist[fileindex].FullName));
             DoEvents();
 
-            while (m_queueSA.Lenght > 3) { Thread.Sleep(1); }
+            while (m_queueSA.Lenght > 3 && !m_exit) { Thread.Sleep(1); }
             if (m_exit) break;
         }
 
-        // Busy-waits until matching leaves Running; a faulted or cancelled task also ends the
-        // wait.
-        while (m_matchingTask.Status.Equals(TaskStatus.Running)) { Thread.Sleep(1); }
+        // Busy-waits until matching has ended; a faulted or cancelled task also ends the wait.
+        while (!m_matchingTask.IsCompleted) { Thread.Sleep(1); }
         if (!m_exit)
         {
             // End distance is the last template position plus its width without the overlap,
@@ -267,15 +267,16 @@ public class clsPostProcess
                     else if (hf.Length > 6)
                     {
                         hf[5] = a;
-                        string.Join("_", hf);
+                        newfilename = Path.Combine(f.DirectoryName, string.Join("_", hf));
 
                     }
                     else
                     {
-                        hf[5] = a + "." + f.Extension;
+                        hf[5] = a + f.Extension;
+                        newfilename = Path.Combine(f.DirectoryName, string.Join("_", hf));
                     }
                     // The tagged copy gets a "tmp" prefix, so the original FV file stays in place.
-                    newfilename = newfilename.Insert(newfilename.LastIndexOf("\\") + 1, "tmp");
+                    newfilename = newfilename.Insert(newfilename.LastIndexOf(Path.DirectorySeparatorChar) + 1, "tmp");
                     f.CopyTo(newfilename);
                 }
 
@@ -301,7 +302,7 @@ public class clsPostProcess
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            clsPPOutputImageObject outputimage = (clsPPOutputImageObject)m_queueSS.Consume();
+            clsPPOutputImageObject outputimage = (clsPPOutputImageObject)m_queueSS.Consume(cancellationToken);
 
             m_killSSwriteJob = false;
 
@@ -330,7 +331,7 @@ public class clsPostProcess
         {
             cancellationToken.ThrowIfCancellationRequested();
 
-            clsBMP image2original = new clsBMP((clsBMP)m_queueSA.Consume());
+            clsBMP image2original = new clsBMP((clsBMP)m_queueSA.Consume(cancellationToken));
             image2original.RGBtoYUV();
             Rectangle tmpTemplateRect = new Rectangle(0, 0, m_config.templatesize + 2, image2original.height);
             clsBMP image2edge = new clsBMP(image2original);
@@ -360,10 +361,9 @@ public class clsPostProcess
 
                 // The row offset is converted to hundredths of a degree: a full image height is
                 // 36000, so 90 rows of a 360-row image gives 9000.
-                m_angleArray[m_count] = offset * 36000 / image2edge.height;
-                // distMM is set by the matching thread, so this value may belong to a neighbouring
-                // image.
-                m_distArray[m_count] = m_config.distMM;
+                m_angleArray[fileindex] = offset * 36000 / image2edge.height;
+                // The distance is read from the image's own name, as InitializeTemplate does.
+                m_distArray[fileindex] = (float)TORLATIX.Core.clsNum.ToDbl(m_filelist[fileindex].Name.Split("_.".ToCharArray())[1]);
 
                 image2original.Shift(offset, m_config.startangle);
                 image2edge = new clsBMP(image2original);
@@ -376,7 +376,7 @@ public class clsPostProcess
 
             m_queueimages.Produce(new clsPPInputImageObject(image2original, image2edge));
 
-            while (m_queueimages.Lenght > 3) { Thread.Sleep(1); }
+            while (m_queueimages.Lenght > 3 && !cancellationToken.IsCancellationRequested) { Thread.Sleep(1); }
         }
     }
 
@@ -437,29 +437,17 @@ public class clsPostProcess
         }
 
         // Waits until the queue is empty and no write is in progress before cancelling the writer.
-        // If no SS file was ever produced, it does not wait.
-        while ((!m_killSSwriteJob || m_queueSS.Lenght != 0) && matchingArray.atleastoneSSfile) { Thread.Sleep(1); }
+        // If no SS file was ever produced, or the run is cancelled, it does not wait.
+        while ((!m_killSSwriteJob || m_queueSS.Lenght != 0) && matchingArray.atleastoneSSfile && !cancellationToken.IsCancellationRequested) { Thread.Sleep(1); }
         m_SSwriteCts.Cancel();
     }
 
     /// <summary>
-    /// Abort path: deletes partial segments, logs the abort, cancels all three jobs and waits while
-    /// any of them still runs.
+    /// Abort path: cancels all three jobs and waits while any of them still runs, then deletes
+    /// partial segments and logs the abort, so that no job writes after it.
     /// </summary>
     public void FormClosedEvent()
     {
-
-        DirectoryInfo dir = new DirectoryInfo(m_config.path);
-        {
-            foreach (FileInfo f in dir.GetFiles("tempSS*.*"))
-            {
-                f.Delete();
-            }
-        }
-
-        m_config.WriteToLogfile("PostProcess aborted!!");
-        m_config.logfile.Flush();
-
         if (m_SSwriteTask != null)
         {
             m_SSwriteCts.Cancel();
@@ -481,6 +469,18 @@ public class clsPostProcess
                 Thread.Sleep(1);
             }
         }
+
+        DirectoryInfo dir = new DirectoryInfo(m_config.path);
+        {
+            foreach (FileInfo f in dir.GetFiles("tempSS*.*"))
+            {
+                f.Delete();
+            }
+        }
+
+        m_config.WriteToLogfile("PostProcess aborted!!");
+        m_config.logfile.Flush();
+
         m_exit = true;
     }
 
@@ -535,7 +535,7 @@ public class clsPostProcess
         m_config.distMM = (float)TORLATIX.Core.clsNum.ToDbl(f.Name.Split("_.".ToCharArray())[1]);
         UpdateFilename(f.Name);
 
-        clsPPInputImageObject iio = (clsPPInputImageObject)m_queueimages.Consume();
+        clsPPInputImageObject iio = (clsPPInputImageObject)m_queueimages.Consume(m_matchingCts.Token);
 
         clsPPImages.createImage2original(iio.m_Image2original);
         clsPPImages.createImage2edge(iio.m_Image2edge);

@@ -6,7 +6,8 @@ using System.Windows.Forms;
 namespace TORLATIX.ScanExplorer.PostProcess
 {
     /// <summary>
-    /// Blocking FIFO between threads. Consume waits until an item exists.
+    /// Blocking FIFO between threads. Consume waits until an item exists or its token is
+    /// cancelled.
     /// </summary>
     public class clsPPObjectQueue
     {
@@ -35,14 +36,15 @@ namespace TORLATIX.ScanExplorer.PostProcess
             }
         }
 
-        public object Consume()
+        public object Consume(CancellationToken cancellationToken)
         {
             lock (listLock)
             {
-                // predicate
+                // predicate; the wait wakes every 10 ms, so a cancellation ends it
                 while (queue.Count == 0)
                 {
-                    Monitor.Wait(listLock);
+                    cancellationToken.ThrowIfCancellationRequested();
+                    Monitor.Wait(listLock, 10);
                 }
                 return queue.Dequeue();
             }
