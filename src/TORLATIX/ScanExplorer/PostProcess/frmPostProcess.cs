@@ -551,6 +551,9 @@ namespace TORLATIX.ScanExplorer.PostProcess
 			btnStart.Enabled = false;
 			grpFeatures.Enabled = false;
 			m_PP.OpenFolder ();
+			// A window closed during the run, from OpenFolder's DoEvents, does not end the message
+			// loop under Mono, so the process is ended here.
+			if (IsDisposed) Environment.Exit (0);
 			// Close raises Closing, which still asks for confirmation unless m_PP.exit is set by
 			// then.
 			Close ();
