@@ -235,9 +235,15 @@ namespace TORLATIX.ScanEx.Base
         /// </summary>
         private float Gradient(int x, int y)
         {
-            float gx = m_data[y, Math.Min(x + 1, width - 1), 0] - m_data[y, Math.Max(x - 1, 0), 0];
-            float gy = m_data[Wrap(y + 1), x, 0] - m_data[Wrap(y - 1), x, 0];
-            return Math.Abs(gx) + Math.Abs(gy);
+            return Math.Abs(GradientAcross(x, y)) + Math.Abs(GradientAlong(x, y));
+        }
+        private float GradientAcross(int x, int y)
+        {
+            return m_data[y, Math.Min(x + 1, width - 1), 0] - m_data[y, Math.Max(x - 1, 0), 0];
+        }
+        private float GradientAlong(int x, int y)
+        {
+            return m_data[Wrap(y + 1), x, 0] - m_data[Wrap(y - 1), x, 0];
         }
 
         /// <summary>
@@ -402,18 +408,23 @@ namespace TORLATIX.ScanEx.Base
         public void NonMaxSuppression(Rectangle rect, bool horizontal, bool vertical)
         {
             rect.Intersect(new Rectangle(0, 0, width, height));
+            // Gradient and direction are both taken before any value is overwritten.
             float[,] gradient = new float[height, width];
+            bool[,] across = new bool[height, width];
             for (int y = rect.Y; y < rect.Bottom; y++)
             {
-                for (int x = rect.X; x < rect.Right; x++) gradient[y, x] = Gradient(x, y);
+                for (int x = rect.X; x < rect.Right; x++)
+                {
+                    gradient[y, x] = Gradient(x, y);
+                    across[y, x] = Math.Abs(GradientAcross(x, y)) >= Math.Abs(GradientAlong(x, y));
+                }
             }
             for (int y = rect.Y; y < rect.Bottom; y++)
             {
                 for (int x = rect.X; x < rect.Right; x++)
                 {
-                    bool across = Math.Abs(m_data[y, Math.Min(x + 1, width - 1), 0] - m_data[y, Math.Max(x - 1, 0), 0]) >= Math.Abs(m_data[Wrap(y + 1), x, 0] - m_data[Wrap(y - 1), x, 0]);
                     float g = gradient[y, x];
-                    bool suppressed = across
+                    bool suppressed = across[y, x]
                         ? horizontal && (g < gradient[y, Math.Max(x - 1, rect.X)] || g < gradient[y, Math.Min(x + 1, rect.Right - 1)])
                         : vertical && (g < gradient[Math.Max(y - 1, rect.Y), x] || g < gradient[Math.Min(y + 1, rect.Bottom - 1), x]);
                     m_data[y, x, 0] = suppressed ? 0 : g;
