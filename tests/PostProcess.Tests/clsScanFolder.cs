@@ -10,7 +10,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// A scan folder for the tests: a picture of small random shapes cut into strips 120 px wide and
+/// A scan folder for the tests: a picture of random spots, lines and bars cut into strips 120 px wide and
 /// 90 px apart (overlap 30, so halfoverlap 15 at 1 pixel per mm), named SA_&lt;distance&gt;.jpg in
 /// root/scan, with an empty FRONTVIEW folder beside it.
 /// </summary>
@@ -38,10 +38,14 @@ class clsScanFolder
             using (Graphics g = Graphics.FromImage(bmp))
             {
                 g.Clear(Color.FromArgb(90, 80, 70));
-                for (int i = 0; i < bmp.Width * height / 60; i++)
+                for (int i = 0; i < bmp.Width * height / 300; i++)
                 {
-                    Brush brush = new SolidBrush(Color.FromArgb(random.Next(256), random.Next(256), random.Next(256)));
-                    g.FillEllipse(brush, random.Next(bmp.Width), random.Next(height), 3 + random.Next(12), 3 + random.Next(12));
+                    Color color = Color.FromArgb(random.Next(256), random.Next(256), random.Next(256));
+                    int x = random.Next(bmp.Width), y = random.Next(height), size = 5 + random.Next(40);
+                    // Straight lines and edges fit equally well all along themselves.
+                    if (i % 3 == 0) g.FillEllipse(new SolidBrush(color), x, y, size, size);
+                    else if (i % 3 == 1) g.DrawLine(new Pen(color, 1 + random.Next(4)), x, y, x + random.Next(-60, 60), y + random.Next(-60, 60));
+                    else g.FillRectangle(new SolidBrush(color), x, y, size, size / 2);
                 }
             }
             for (int y = 1; mirrored && y < height / 2; y++)

@@ -268,8 +268,11 @@ namespace TORLATIX.ScanEx.Base
         /// <summary>
         /// Finds the template in searcharea of this image by normalised cross-correlation of the
         /// luminance. Returns the best position with the template's size and sets probability to
-        /// its score (1 is a perfect match). lastx, when not negative, is the expected column
-        /// inside the search area: of equal scores the one nearest to it wins.
+        /// its score (1 is a perfect match). lastx, when not negative, is the hint of the previous
+        /// templates: the median of their columns inside the search area, less one. A template
+        /// that fits equally well along a line (an edge or stripe) scores nearly the same at many
+        /// positions, so of the positions that miss a perfect score by at most twice as much as
+        /// the best one, the one nearest to the median column wins.
         /// </summary>
         public Rectangle FCorrelateFast(clsBMP template, Rectangle searcharea, ref float probability, int lastx)
         {
@@ -286,10 +289,12 @@ namespace TORLATIX.ScanEx.Base
             }
 
             Rectangle result = new Rectangle(searcharea.X, searcharea.Y, tw, th);
-            double best = double.MinValue;
-            for (int sy = Math.Max(searcharea.Y, 0); sy <= Math.Min(searcharea.Bottom, height) - th; sy++)
+            int y0 = Math.Max(searcharea.Y, 0), x0 = Math.Max(searcharea.X, 0);
+            double[,] scores = new double[Math.Max(Math.Min(searcharea.Bottom, height) - th - y0 + 1, 0), Math.Max(Math.Min(searcharea.Right, width) - tw - x0 + 1, 0)];
+            double best = 0;
+            for (int sy = y0; sy < y0 + scores.GetLength(0); sy++)
             {
-                for (int sx = Math.Max(searcharea.X, 0); sx <= Math.Min(searcharea.Right, width) - tw; sx++)
+                for (int sx = x0; sx < x0 + scores.GetLength(1); sx++)
                 {
                     double mean = 0, cross = 0, dev = 0;
                     for (int y = 0; y < th; y++)
@@ -307,17 +312,29 @@ namespace TORLATIX.ScanEx.Base
                         }
                     }
                     // A flat patch or template correlates with nothing.
-                    double score = (dev > 0 && tdev > 0) ? cross / Math.Sqrt(dev * tdev) : 0;
-                    bool nearer = lastx >= 0 && Math.Abs(sx - searcharea.X - lastx) < Math.Abs(result.X - searcharea.X - lastx);
-                    if (score > best + 1e-6 || (score > best - 1e-6 && nearer))
+                    scores[sy - y0, sx - x0] = (dev > 0 && tdev > 0) ? cross / Math.Sqrt(dev * tdev) : 0;
+                    best = Math.Max(best, scores[sy - y0, sx - x0]);
+                }
+            }
+            double chosen = -1;
+            int median = searcharea.X + lastx + 1;
+            for (int sy = y0; sy < y0 + scores.GetLength(0); sy++)
+            {
+                for (int sx = x0; sx < x0 + scores.GetLength(1); sx++)
+                {
+                    double score = scores[sy - y0, sx - x0];
+                    int distance = Math.Abs(sx - median), chosenDistance = Math.Abs(result.X - median);
+                    bool better = lastx < 0 ? score > chosen
+                        : 1 - score <= 2 * (1 - best) && (chosen < 0 || distance < chosenDistance || (distance == chosenDistance && score > chosen));
+                    if (better)
                     {
-                        best = Math.Max(best, score);
+                        chosen = score;
                         result.X = sx;
                         result.Y = sy;
                     }
                 }
             }
-            probability = (float)Math.Max(best, 0);
+            probability = (float)Math.Max(chosen, 0);
             return result;
         }
 
