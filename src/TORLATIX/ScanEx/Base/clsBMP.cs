@@ -291,7 +291,7 @@ namespace TORLATIX.ScanEx.Base
             Rectangle result = new Rectangle(searcharea.X, searcharea.Y, tw, th);
             int y0 = Math.Max(searcharea.Y, 0), x0 = Math.Max(searcharea.X, 0);
             double[,] scores = new double[Math.Max(Math.Min(searcharea.Bottom, height) - th - y0 + 1, 0), Math.Max(Math.Min(searcharea.Right, width) - tw - x0 + 1, 0)];
-            double best = 0;
+            double best = -1;
             for (int sy = y0; sy < y0 + scores.GetLength(0); sy++)
             {
                 for (int sx = x0; sx < x0 + scores.GetLength(1); sx++)
@@ -313,20 +313,23 @@ namespace TORLATIX.ScanEx.Base
                     }
                     // A flat patch or template correlates with nothing.
                     scores[sy - y0, sx - x0] = (dev > 0 && tdev > 0) ? cross / Math.Sqrt(dev * tdev) : 0;
-                    best = Math.Max(best, scores[sy - y0, sx - x0]);
+                    if (scores[sy - y0, sx - x0] > best)
+                    {
+                        best = scores[sy - y0, sx - x0];
+                        result.X = sx;
+                        result.Y = sy;
+                    }
                 }
             }
-            double chosen = -1;
+            double chosen = best;
             int median = searcharea.X + lastx + 1;
-            for (int sy = y0; sy < y0 + scores.GetLength(0); sy++)
+            for (int sy = y0; sy < y0 + scores.GetLength(0) && lastx >= 0; sy++)
             {
                 for (int sx = x0; sx < x0 + scores.GetLength(1); sx++)
                 {
                     double score = scores[sy - y0, sx - x0];
                     int distance = Math.Abs(sx - median), chosenDistance = Math.Abs(result.X - median);
-                    bool better = lastx < 0 ? score > chosen
-                        : 1 - score <= 2 * (1 - best) && (chosen < 0 || distance < chosenDistance || (distance == chosenDistance && score > chosen));
-                    if (better)
+                    if (1 - score <= 2 * (1 - best) && (distance < chosenDistance || (distance == chosenDistance && score > chosen)))
                     {
                         chosen = score;
                         result.X = sx;
