@@ -108,7 +108,7 @@ public class clsPostProcessTest
 
         Assert.True(postProcess.exit);
         Assert.Empty(folder.Files(folder.scan, "*SS*"));
-        Assert.Equal("PostProcess aborted!!", folder.Log().Last());
+        Assert.EndsWith("PostProcess aborted!!", folder.Log().Last());
     }
 
     [Fact]

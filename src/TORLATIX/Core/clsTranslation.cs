@@ -31,13 +31,13 @@ namespace TORLATIX.Core
 
         /// <summary>
         /// The language of a name from the argument string: a country and language such as
-        /// SUISSE_GE carries it after the last '_'; GE, DE and GERMAN are German, all else English.
+        /// SUISSE_GE carries it after the last '_'; GE is German, all else English.
         /// </summary>
         public enmLanguages WinCanName2EnmLanguages(string name)
         {
-            string code = name.Trim().ToUpperInvariant();
+            string code = name.ToUpperInvariant();
             code = code.Substring(code.LastIndexOf('_') + 1);
-            return (code == "GE" || code == "DE" || code == "GERMAN") ? enmLanguages.German : enmLanguages.English;
+            return code == "GE" ? enmLanguages.German : enmLanguages.English;
         }
 
         public void SetCurrentLanguage(enmLanguages language)
@@ -59,7 +59,10 @@ namespace TORLATIX.Core
         {
             string text;
             if (m_texts.TryGetValue(control.Name, out text)) control.Text = text;
-            foreach (Control child in control.Controls) Translate(child);
+            foreach (Control child in control.Controls)
+            {
+                Translate(child);
+            }
         }
     }
 }

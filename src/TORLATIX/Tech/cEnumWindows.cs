@@ -1,6 +1,3 @@
-// cEnumWindows enumerates the top-level windows of the X display that DISPLAY names, through
-// libX11: on these machines an X server (Xvfb where there is no desktop) stands in for the Windows
-// desktop. A window is visible when it is mapped and viewable; its text is its title (WM_NAME).
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -28,6 +25,11 @@ namespace TORLATIX.Tech
         }
     }
 
+    /// <summary>
+    /// Enumerates the top-level windows of the X display that DISPLAY names, through libX11: on
+    /// these machines an X server (Xvfb where there is no desktop) stands in for the Windows
+    /// desktop. A window is visible when it is mapped and viewable; its text is its title (WM_NAME).
+    /// </summary>
     public class cEnumWindows
     {
         private List<cEnumWindowsItem> m_items = new List<cEnumWindowsItem>();

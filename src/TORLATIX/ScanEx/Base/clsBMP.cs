@@ -55,7 +55,10 @@ namespace TORLATIX.ScanEx.Base
                     for (int x = 0; x < width; x++)
                     {
                         // The bytes of a pixel are stored as B, G, R.
-                        for (int c = 0; c < 3; c++) m_data[y, x, c] = row[3 * x + 2 - c];
+                        for (int c = 0; c < 3; c++)
+                        {
+                            m_data[y, x, c] = row[3 * x + 2 - c];
+                        }
                     }
                 }
                 bmp.UnlockBits(bd);
@@ -76,7 +79,10 @@ namespace TORLATIX.ScanEx.Base
                 {
                     for (int x = 0; x < width; x++)
                     {
-                        for (int c = 0; c < 3; c++) row[3 * x + 2 - c] = (byte)clsMath.Clamp((int)Math.Round(m_data[y, x, c]), 0, 255);
+                        for (int c = 0; c < 3; c++)
+                        {
+                            row[3 * x + 2 - c] = (byte)clsMath.Clamp((int)Math.Round(m_data[y, x, c]), 0, 255);
+                        }
                     }
                     Marshal.Copy(row, 0, bd.Scan0 + y * bd.Stride, bd.Stride);
                 }
@@ -84,7 +90,7 @@ namespace TORLATIX.ScanEx.Base
 
                 ImageCodecInfo jpeg = Array.Find(ImageCodecInfo.GetImageEncoders(), codec => codec.FormatID == ImageFormat.Jpeg.Guid);
                 EncoderParameters parameters = new EncoderParameters(1);
-                parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)clsMath.Clamp(100 - compression, 0, 100));
+                parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)(100 - compression));
                 using (FileStream fs = new FileStream(filename, FileMode.Create))
                 {
                     bmp.Save(fs, jpeg, parameters);
@@ -98,7 +104,9 @@ namespace TORLATIX.ScanEx.Base
             {
                 for (int x = 0; x < width; x++)
                 {
-                    float r = m_data[y, x, 0], g = m_data[y, x, 1], b = m_data[y, x, 2];
+                    float r = m_data[y, x, 0];
+                    float g = m_data[y, x, 1];
+                    float b = m_data[y, x, 2];
                     float lum = 0.299f * r + 0.587f * g + 0.114f * b;
                     m_data[y, x, 0] = lum;
                     m_data[y, x, 1] = 0.492f * (b - lum);
@@ -113,7 +121,9 @@ namespace TORLATIX.ScanEx.Base
             {
                 for (int x = 0; x < width; x++)
                 {
-                    float lum = m_data[y, x, 0], u = m_data[y, x, 1], v = m_data[y, x, 2];
+                    float lum = m_data[y, x, 0];
+                    float u = m_data[y, x, 1];
+                    float v = m_data[y, x, 2];
                     m_data[y, x, 0] = lum + v / 0.877f;
                     m_data[y, x, 2] = lum + u / 0.492f;
                     m_data[y, x, 1] = (lum - 0.299f * m_data[y, x, 0] - 0.114f * m_data[y, x, 2]) / 0.587f;
@@ -175,7 +185,8 @@ namespace TORLATIX.ScanEx.Base
             int x1 = Math.Min(region.Width, Math.Min(src.width - region.X, dst.width - targetX));
             for (int y = 0; y < region.Height && x1 > x0; y++)
             {
-                int sy = region.Y + y, ty = targetY + y;
+                int sy = region.Y + y;
+                int ty = targetY + y;
                 if (sy < 0 || sy >= src.height || ty < 0 || ty >= dst.height) continue;
                 // Array.Copy keeps the source values when both ranges lie in the same array.
                 Array.Copy(src.m_data, (sy * src.width + region.X + x0) * 3, dst.m_data, (ty * dst.width + targetX + x0) * 3, (x1 - x0) * 3);
@@ -193,7 +204,10 @@ namespace TORLATIX.ScanEx.Base
             {
                 for (int x = 0; x < width; x++)
                 {
-                    for (int c = 0; c < 3; c++) m_data[y, x, c] += difference[y, x, c];
+                    for (int c = 0; c < 3; c++)
+                    {
+                        m_data[y, x, c] += difference[y, x, c];
+                    }
                 }
             }
         }
@@ -206,7 +220,10 @@ namespace TORLATIX.ScanEx.Base
         {
             float[] meanThis = Mean(rectThis);
             float[] meanOther = other.Mean(rectOther);
-            for (int c = 0; c < 3; c++) meanThis[c] -= meanOther[c];
+            for (int c = 0; c < 3; c++)
+            {
+                meanThis[c] -= meanOther[c];
+            }
             return meanThis;
         }
 
@@ -217,10 +234,16 @@ namespace TORLATIX.ScanEx.Base
             {
                 for (int x = rect.X; x < rect.Right; x++)
                 {
-                    for (int c = 0; c < 3; c++) sum[c] += m_data[Wrap(y), clsMath.Clamp(x, 0, width - 1), c];
+                    for (int c = 0; c < 3; c++)
+                    {
+                        sum[c] += m_data[Wrap(y), clsMath.Clamp(x, 0, width - 1), c];
+                    }
                 }
             }
-            for (int c = 0; c < 3; c++) sum[c] /= Math.Max(1, rect.Width * rect.Height);
+            for (int c = 0; c < 3; c++)
+            {
+                sum[c] /= Math.Max(1, rect.Width * rect.Height);
+            }
             return sum;
         }
 
@@ -256,12 +279,18 @@ namespace TORLATIX.ScanEx.Base
             float[] rowsum = new float[height];
             for (int y = Math.Max(rect.Y, 0); y < Math.Min(rect.Bottom, height); y++)
             {
-                for (int x = 1; x <= templatesize; x++) rowsum[y] += Gradient(x, y);
+                for (int x = 1; x <= templatesize; x++)
+                {
+                    rowsum[y] += Gradient(x, y);
+                }
             }
             for (int y = Math.Max(rect.Y, 0); y <= rect.Bottom - templatesize && y < array.Length; y++)
             {
                 array[y] = 0;
-                for (int n = 0; n < templatesize; n++) array[y] += rowsum[y + n];
+                for (int n = 0; n < templatesize; n++)
+                {
+                    array[y] += rowsum[y + n];
+                }
             }
         }
 
@@ -276,30 +305,45 @@ namespace TORLATIX.ScanEx.Base
         /// </summary>
         public Rectangle FCorrelateFast(clsBMP template, Rectangle searcharea, ref float probability, int lastx)
         {
-            int tw = template.width, th = template.height, n = tw * th;
-            double tmean = 0, tdev = 0;
+            int tw = template.width;
+            int th = template.height;
+            int n = tw * th;
+            double tmean = 0;
+            double tdev = 0;
             for (int y = 0; y < th; y++)
             {
-                for (int x = 0; x < tw; x++) tmean += template.m_data[y, x, 0];
+                for (int x = 0; x < tw; x++)
+                {
+                    tmean += template.m_data[y, x, 0];
+                }
             }
             tmean /= n;
             for (int y = 0; y < th; y++)
             {
-                for (int x = 0; x < tw; x++) tdev += Math.Pow(template.m_data[y, x, 0] - tmean, 2);
+                for (int x = 0; x < tw; x++)
+                {
+                    tdev += Math.Pow(template.m_data[y, x, 0] - tmean, 2);
+                }
             }
 
             Rectangle result = new Rectangle(searcharea.X, searcharea.Y, tw, th);
-            int y0 = Math.Max(searcharea.Y, 0), x0 = Math.Max(searcharea.X, 0);
+            int y0 = Math.Max(searcharea.Y, 0);
+            int x0 = Math.Max(searcharea.X, 0);
             double[,] scores = new double[Math.Max(Math.Min(searcharea.Bottom, height) - th - y0 + 1, 0), Math.Max(Math.Min(searcharea.Right, width) - tw - x0 + 1, 0)];
             double best = -1;
             for (int sy = y0; sy < y0 + scores.GetLength(0); sy++)
             {
                 for (int sx = x0; sx < x0 + scores.GetLength(1); sx++)
                 {
-                    double mean = 0, cross = 0, dev = 0;
+                    double mean = 0;
+                    double cross = 0;
+                    double dev = 0;
                     for (int y = 0; y < th; y++)
                     {
-                        for (int x = 0; x < tw; x++) mean += m_data[sy + y, sx + x, 0];
+                        for (int x = 0; x < tw; x++)
+                        {
+                            mean += m_data[sy + y, sx + x, 0];
+                        }
                     }
                     mean /= n;
                     for (int y = 0; y < th; y++)
@@ -328,7 +372,8 @@ namespace TORLATIX.ScanEx.Base
                 for (int sx = x0; sx < x0 + scores.GetLength(1); sx++)
                 {
                     double score = scores[sy - y0, sx - x0];
-                    int distance = Math.Abs(sx - median), chosenDistance = Math.Abs(result.X - median);
+                    int distance = Math.Abs(sx - median);
+                    int chosenDistance = Math.Abs(result.X - median);
                     if (1 - score <= 2 * (1 - best) && (distance < chosenDistance || (distance == chosenDistance && score > chosen)))
                     {
                         chosen = score;
@@ -360,9 +405,11 @@ namespace TORLATIX.ScanEx.Base
                     PointF p = notranslation ? new PointF(j, i) : flow[i, j];
                     if (t < 0 || t >= width || p.X < 0) continue;
 
-                    int x0 = Math.Min((int)p.X, strip.width - 1), x1 = Math.Min(x0 + 1, strip.width - 1);
+                    int x0 = Math.Min((int)p.X, strip.width - 1);
+                    int x1 = Math.Min(x0 + 1, strip.width - 1);
                     int y0 = (int)Math.Floor(p.Y);
-                    float fx = clsMath.Clamp(p.X - x0, 0f, 1f), fy = p.Y - y0;
+                    float fx = clsMath.Clamp(p.X - x0, 0f, 1f);
+                    float fy = p.Y - y0;
                     float weight = (t < actualwidth) ? (float)(t - start + 1) / (overlap + 1) : 1;
                     for (int c = 0; c < 3; c++)
                     {
@@ -412,7 +459,10 @@ namespace TORLATIX.ScanEx.Base
                         int n = 0;
                         for (int dy = -radius; dy <= radius; dy++)
                         {
-                            for (int dx = -radius; dx <= radius; dx++) window[n++] = source[Wrap(y + dy), clsMath.Clamp(x + dx, 0, width - 1), c];
+                            for (int dx = -radius; dx <= radius; dx++)
+                            {
+                                window[n++] = source[Wrap(y + dy), clsMath.Clamp(x + dx, 0, width - 1), c];
+                            }
                         }
                         m_data[y, x, c] = clsMath.Combsort(window);
                     }
@@ -470,7 +520,10 @@ namespace TORLATIX.ScanEx.Base
                 float score = 0;
                 for (int d = 1; d < height / 4; d++)
                 {
-                    for (int x = 0; x < width; x++) score += Math.Abs(m_data[Wrap(target - offset + d), x, 0] - m_data[Wrap(target - offset - d), x, 0]);
+                    for (int x = 0; x < width; x++)
+                    {
+                        score += Math.Abs(m_data[Wrap(target - offset + d), x, 0] - m_data[Wrap(target - offset - d), x, 0]);
+                    }
                 }
                 if (score < bestScore)
                 {
