@@ -46,8 +46,8 @@ public class clsPPSearchzone
     public void AddSearchzone(Rectangle newsearchzone)
     {
         m_searchzone.Add(m_searchzone.Count, newsearchzone);
-        m_restrictedzone.Add(m_restrictedzone.Count, new Rectangle(0, 0, m_width - 1, newsearchzone.Y));
-        m_restrictedzone.Add(m_restrictedzone.Count, new Rectangle(0, newsearchzone.Y + newsearchzone.Height, m_width - 1, m_height - (newsearchzone.Y + newsearchzone.Height)));
+        m_restrictedzone.Add(m_restrictedzone.Count, new Rectangle(0, 0, m_width, newsearchzone.Y));
+        m_restrictedzone.Add(m_restrictedzone.Count, new Rectangle(0, newsearchzone.Y + newsearchzone.Height, m_width, m_height - (newsearchzone.Y + newsearchzone.Height)));
     }
 
     /// <summary>

@@ -99,7 +99,7 @@ public class clsPostProcess
             {
                 m_config = new clsPPConfigParams(tmp);
 
-                if (m_config.path.Length > 0 && m_config.overlap > 0 && m_config.pixelPerMM > 0 && m_config.compression >= 0 && m_config.SSwidth > 0 && m_config.startangle > 0 && m_config.waterwidth > 0)
+                if (m_config.logfile != StreamWriter.Null && m_config.path.Length > 0 && m_config.overlap > 0 && m_config.pixelPerMM > 0 && m_config.compression >= 0 && m_config.SSwidth > 0 && m_config.startangle > 0 && m_config.waterwidth > 0)
                 {
                     m_initDone = true;
                 }
@@ -258,7 +258,7 @@ public class clsPostProcess
 
                     string a = m_angleArray[index].ToString();
                     string[] hf = f.Name.Split("_".ToCharArray());
-                    if (hf.Length == 5)
+                    if (hf.Length <= 5)
                     {
                         int poi = newfilename.LastIndexOf(".");
                         newfilename = newfilename.Insert(poi, "_" + a);

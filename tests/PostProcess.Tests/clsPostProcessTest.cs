@@ -16,19 +16,25 @@ public class clsPostProcessTest
         folder.AddFrontview("FV_500_1_2_3.jpg");
         folder.AddFrontview("FV_200_1_2_3_777.jpg");
         folder.AddFrontview("FV_700_1_2_3_777_x.jpg");
+        folder.AddFrontview("FV_300_1.jpg");
         clsPostProcess postProcess = new clsPostProcess(new[] { folder.scan + ";15;1;10;400" });
 
         folder.Run(postProcess);
 
         Assert.Equal(new[] { "newSS0000_000000_000400_0400.jpg", "newSS0001_000400_000800_0400.jpg", "newSS0002_000800_001080_0280.jpg" }, folder.Files(folder.scan, "*SS*"));
         Assert.All(folder.CompareWithPicture(), shift => Assert.Equal(Point.Empty, shift));
-        Assert.Equal(new[] { "tmpFV_200_1_2_3_0.jpg", "tmpFV_500_1_2_3_0.jpg", "tmpFV_700_1_2_3_0_x.jpg" }, folder.Files(folder.frontview, "tmp*"));
+        Assert.Equal(new[] { "tmpFV_200_1_2_3_0.jpg", "tmpFV_300_1_0.jpg", "tmpFV_500_1_2_3_0.jpg", "tmpFV_700_1_2_3_0_x.jpg" }, folder.Files(folder.frontview, "tmp*"));
         string[] log = folder.Log();
         Assert.Equal(11, log.Count(line => line.StartsWith("SA_") && line.Split(';').Length == 10));
         Assert.StartsWith("Right Image;", log[8]);
         Assert.Equal(new[] { "Total Time [sec]", "Distance [m]", "Speed [m/min]", "Quality [%]" }, log.Skip(20).Select(line => line.Split(';')[0]));
         Assert.True(int.Parse(log[23].Split(';')[1]) >= 90, log[23]);
         Assert.True(postProcess.exit);
+
+        // Under uneven lighting every strip, not only the first, is evened out.
+        clsScanFolder vignetted = new clsScanFolder(6, 600, 0, false, 35);
+        vignetted.Run(new clsPostProcess(new[] { vignetted.scan + ";15;1;10;400" }));
+        Assert.True(vignetted.Difference() < 30, vignetted.Difference().ToString());
     }
 
     [Fact]
@@ -70,6 +76,27 @@ public class clsPostProcessTest
         Assert.False(fourFields.initDone);
         Assert.True(fourFields.exit);
         Assert.Null(fourFields.config);
+
+        // A missing folder: the log file's error box is answered with Cancel, and nothing starts.
+        // A second box would come from a retry; the folder is then made, so the retry succeeds.
+        string missing = Path.Combine(folder, "missing");
+        int boxes = 0;
+        Timer answer = new Timer { Interval = 200 };
+        answer.Tick += (sender, e) =>
+        {
+            foreach (Form box in Application.OpenForms.Cast<Form>().ToArray())
+            {
+                if (++boxes > 1) Directory.CreateDirectory(missing);
+                box.DialogResult = DialogResult.Cancel;
+            }
+        };
+        answer.Start();
+        clsPostProcess noLog = new clsPostProcess(new[] { missing + ";15;1;10;400" });
+        answer.Stop();
+
+        Assert.Equal(1, boxes);
+        Assert.False(noLog.initDone);
+        Assert.True(noLog.exit);
     }
 
     [Fact]

@@ -24,9 +24,10 @@ class clsScanFolder
 
     /// <summary>
     /// Strip k is rolled down by k * roll rows round the height; mirrored makes every column
-    /// symmetric about the middle row.
+    /// symmetric about the middle row; vignette lightens the middle of each strip and darkens its
+    /// edges by that many levels, as uneven lighting does.
     /// </summary>
-    public clsScanFolder(int strips, int height, double roll = 0, bool mirrored = false)
+    public clsScanFolder(int strips, int height, double roll = 0, bool mirrored = false, int vignette = 0)
     {
         scan = Path.Combine(root, "scan");
         frontview = Path.Combine(root, "FRONTVIEW");
@@ -60,13 +61,23 @@ class clsScanFolder
                     int shift = (int)(k * roll);
                     for (int y = 0; y < height; y++)
                     {
-                        for (int x = 0; x < 120; x++) strip.SetPixel(x, (y + shift) % height, bmp.GetPixel(90 * k + x, y));
+                        for (int x = 0; x < 120; x++)
+                        {
+                            Color color = bmp.GetPixel(90 * k + x, y);
+                            int light = (int)(vignette * (1 - 2 * Math.Pow((x - 59.5) / 59.5, 2)));
+                            strip.SetPixel(x, (y + shift) % height, Color.FromArgb(Clamp(color.R + light), Clamp(color.G + light), Clamp(color.B + light)));
+                        }
                     }
                     Save(strip, Path.Combine(scan, "SA_" + (90 * k) + ".jpg"), ImageFormat.Jpeg);
                 }
             }
         }
         picture = new clsBMP(Path.Combine(root, "picture.png")).GetBrightness();
+    }
+
+    private static int Clamp(int value)
+    {
+        return Math.Max(0, Math.Min(255, value));
     }
 
     private static void Save(Bitmap bmp, string file, ImageFormat format)
@@ -96,10 +107,12 @@ class clsScanFolder
         postProcess.Finished += () => true;
         postProcess.DoEvents += () => { if (onDoEvents != null) onDoEvents(++calls); };
         postProcess.NotEnoughSA += () => notEnoughCalls++;
-        Thread thread = new Thread(postProcess.OpenFolder);
+        Exception error = null;
+        Thread thread = new Thread(() => { try { postProcess.OpenFolder(); } catch (Exception e) { error = e; } });
         thread.IsBackground = true;
         thread.Start();
         Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "OpenFolder did not end");
+        Assert.Null(error);
     }
 
     public string[] Files(string folder, string pattern)
@@ -159,6 +172,30 @@ class clsScanFolder
             column += segment.GetLength(1);
         }
         return blocks.ToArray();
+    }
+
+    /// <summary>
+    /// Mean difference per colour level between the newSS segments, laid side by side from picture
+    /// column 15, and the picture.
+    /// </summary>
+    public float Difference()
+    {
+        float sum = 0;
+        int count = 0;
+        int column = 15;
+        foreach (string name in Files(scan, "newSS*.jpg"))
+        {
+            float[,,] segment = new clsBMP(Path.Combine(scan, name)).GetBrightness();
+            for (int y = 0; y < segment.GetLength(0); y++)
+            {
+                for (int x = 0; x < segment.GetLength(1) && column + x < picture.GetLength(1); x++)
+                {
+                    for (int c = 0; c < 3; c++, count++) sum += Math.Abs(segment[y, x, c] - picture[y, column + x, c]);
+                }
+            }
+            column += segment.GetLength(1);
+        }
+        return sum / count;
     }
 
     /// <summary>

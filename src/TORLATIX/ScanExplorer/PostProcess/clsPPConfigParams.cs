@@ -199,8 +199,8 @@ namespace TORLATIX.ScanExplorer.PostProcess
             }
 
             bool openfile = false;
-            // Loops until the log file opens, showing an error box on each failure; if the folder
-            // can never be written, the constructor never returns.
+            // Tries again each time the error box is answered with Retry. Cancel gives up: the log
+            // then goes to StreamWriter.Null, which the caller takes as a failed start.
             while (!openfile)
             {
                 try
@@ -210,9 +210,13 @@ namespace TORLATIX.ScanExplorer.PostProcess
                 }
                 catch (Exception e)
                 {
-                    System.Windows.Forms.MessageBox.Show("The log file can't be created.\nException: " + e.Message, "Post Process",
-                        System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error,
-                        System.Windows.Forms.MessageBoxDefaultButton.Button1);
+                    if (System.Windows.Forms.MessageBox.Show("The log file can't be created.\nException: " + e.Message, "Post Process",
+                        System.Windows.Forms.MessageBoxButtons.RetryCancel, System.Windows.Forms.MessageBoxIcon.Error,
+                        System.Windows.Forms.MessageBoxDefaultButton.Button1) == System.Windows.Forms.DialogResult.Cancel)
+                    {
+                        m_logfile = StreamWriter.Null;
+                        break;
+                    }
                 }
             }
             m_logfile.WriteLine("Path;" + m_path);

@@ -30,6 +30,8 @@ namespace TORLATIX.ScanExplorer.PostProcess
         private clsPPConfigParams m_config;
         private cPPMatching[] m_match;
         private bool m_atleastoneSSfile;
+        // The last accepted column anchors of the brightness correction, kept for the next stripe.
+        private float[,,] m_aio2;
         public bool atleastoneSSfile
         {
             get { return m_atleastoneSSfile; }
@@ -279,9 +281,8 @@ namespace TORLATIX.ScanExplorer.PostProcess
                 else m_match[i].m_probability = 0;
             }
 
-            // Sized by the count of passing matches, but filled by the probability threshold. A
-            // passing match at or below m_config.probability leaves a default entry at the end of
-            // the array.
+            // Sized by the count of passing matches and filled by the probability threshold. The
+            // two agree: IsOutlier passes only matches above it, and the others were set to 0.
             tvec[] tvector = new tvec[correct];
             int j = 0;
             for (int i = 0; i < m_config.numberofTemplates; i++)
@@ -366,7 +367,7 @@ namespace TORLATIX.ScanExplorer.PostProcess
             int height = clsPPImages.m_image2original.height;
             float[,,] ai1 = new float[height, width, 3];
             float[,,] aio = new float[height, columns, 3];
-            float[,,] aio2 = new float[height, columns, 3];
+            float[,,] aio2 = (m_aio2 != null) ? (float[,,])m_aio2.Clone() : new float[height, columns, 3];
 
             SortedList sl = new SortedList();
             
@@ -506,10 +507,10 @@ namespace TORLATIX.ScanExplorer.PostProcess
                     }
                     avgcolored += (float)b[number];
                 }
-                // The window covers 81 rows but the sum is divided by 80.
-                ai1[0, 0, color] = avgcolored / width2;
+                // The window covers the 81 rows from -rwidth to rwidth.
+                ai1[0, 0, color] = avgcolored / (width2 + 1);
 
-                int max = -rwidth + height;
+                int max = -rwidth - 1 + height;
                 int min = rwidth;
                 for (int j = 1; j < height; j++)
                 {
@@ -533,7 +534,7 @@ namespace TORLATIX.ScanExplorer.PostProcess
                     }
                     avgcolored -= (float)b[max];
                     avgcolored += (float)b[min];
-                    ai1[j, 0, color] = avgcolored / width2;
+                    ai1[j, 0, color] = avgcolored / (width2 + 1);
                 }
 
 
@@ -597,9 +598,9 @@ namespace TORLATIX.ScanExplorer.PostProcess
                         }
                         avgcolored += values[number, n];
                     }
-                    aio[0, n, color] = avgcolored / width2;
+                    aio[0, n, color] = avgcolored / (width2 + 1);
 
-                    max = -rwidth + height;
+                    max = -rwidth - 1 + height;
                     min = rwidth;
                     for (int i = 1; i < height; i++)
                     {
@@ -623,7 +624,7 @@ namespace TORLATIX.ScanExplorer.PostProcess
                         }
                         avgcolored -= values[max, n];
                         avgcolored += values[min, n];
-                        aio[i, n, color] = avgcolored / width2;
+                        aio[i, n, color] = avgcolored / (width2 + 1);
                     }
 
                 }
@@ -632,9 +633,8 @@ namespace TORLATIX.ScanExplorer.PostProcess
 
             
 
-            // Compares against aio2 and falls back to it when more than height anchor values jump
-            // by over 40. aio2 is created new on every call, so the comparison is always against
-            // zeros.
+            // Compares against the previous stripe's anchors (aio2) and falls back to them when
+            // more than height anchor values jump by over 40.
             if (samplenumber > 1)
             {
                 changecounter = 0;
@@ -653,6 +653,7 @@ namespace TORLATIX.ScanExplorer.PostProcess
             else
             {
                 aio2 = aio;
+                m_aio2 = (float[,,])aio.Clone();
             }
             
             for (int color = 0; color < 3; color++)
