@@ -275,9 +275,10 @@ public class clsPostProcess
                         hf[5] = a + f.Extension;
                         newfilename = Path.Combine(f.DirectoryName, string.Join("_", hf));
                     }
-                    // The tagged copy gets a "tmp" prefix, so the original FV file stays in place.
+                    // The tagged copy gets a "tmp" prefix, so the original FV file stays in place; a
+                    // copy from an earlier run is overwritten.
                     newfilename = newfilename.Insert(newfilename.LastIndexOf(Path.DirectorySeparatorChar) + 1, "tmp");
-                    f.CopyTo(newfilename);
+                    f.CopyTo(newfilename, true);
                 }
 
                 foreach (FileInfo f in dir.GetFiles("tempSS*.*"))

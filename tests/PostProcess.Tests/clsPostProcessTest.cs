@@ -31,6 +31,10 @@ public class clsPostProcessTest
         Assert.True(int.Parse(log[23].Split(';')[1]) >= 90, log[23]);
         Assert.True(postProcess.exit);
 
+        // A second Start on the same folder writes the segments and the tagged copies again.
+        folder.Run(new clsPostProcess(new[] { folder.scan + ";15;1;10;400" }));
+        Assert.Equal(3, folder.Files(folder.scan, "newSS*").Length);
+
         // Under uneven lighting every strip, not only the first, is evened out.
         clsScanFolder vignetted = new clsScanFolder(6, 600, 0, false, 35);
         vignetted.Run(new clsPostProcess(new[] { vignetted.scan + ";15;1;10;400" }));
