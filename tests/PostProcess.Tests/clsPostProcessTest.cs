@@ -38,7 +38,8 @@ public class clsPostProcessTest
         // Under uneven lighting every strip, not only the first, is evened out.
         clsScanFolder vignetted = new clsScanFolder(6, 600, 0, false, 35);
         vignetted.Run(new clsPostProcess(new[] { vignetted.scan + ";15;1;10;400" }));
-        Assert.True(vignetted.Difference() < 30, vignetted.Difference().ToString());
+        float difference = vignetted.Difference();
+        Assert.True(difference < 30, difference.ToString());
     }
 
     [Fact]

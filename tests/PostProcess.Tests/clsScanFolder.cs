@@ -65,7 +65,7 @@ class clsScanFolder
                         {
                             Color color = bmp.GetPixel(90 * k + x, y);
                             int light = (int)(vignette * (1 - 2 * Math.Pow((x - 59.5) / 59.5, 2)));
-                            strip.SetPixel(x, (y + shift) % height, Color.FromArgb(Clamp(color.R + light), Clamp(color.G + light), Clamp(color.B + light)));
+                            strip.SetPixel(x, (y + shift) % height, Color.FromArgb(clsMath.Clamp(color.R + light, 0, 255), clsMath.Clamp(color.G + light, 0, 255), clsMath.Clamp(color.B + light, 0, 255)));
                         }
                     }
                     Save(strip, Path.Combine(scan, "SA_" + (90 * k) + ".jpg"), ImageFormat.Jpeg);
@@ -73,11 +73,6 @@ class clsScanFolder
             }
         }
         picture = new clsBMP(Path.Combine(root, "picture.png")).GetBrightness();
-    }
-
-    private static int Clamp(int value)
-    {
-        return Math.Max(0, Math.Min(255, value));
     }
 
     private static void Save(Bitmap bmp, string file, ImageFormat format)
