@@ -187,7 +187,7 @@ public class clsPostProcess
             m_queueSA.Produce(new clsBMP(m_filelist[fileindex].FullName));
             DoEvents();
 
-            while (m_queueSA.Lenght > 3 && !m_exit) { Thread.Sleep(1); }
+            while (m_queueSA.Length > 3 && !m_exit) { Thread.Sleep(1); }
             if (m_exit) break;
         }
 
@@ -377,7 +377,7 @@ public class clsPostProcess
 
             m_queueimages.Produce(new clsPPInputImageObject(image2original, image2edge));
 
-            while (m_queueimages.Lenght > 3 && !cancellationToken.IsCancellationRequested) { Thread.Sleep(1); }
+            while (m_queueimages.Length > 3 && !cancellationToken.IsCancellationRequested) { Thread.Sleep(1); }
         }
     }
 
@@ -439,7 +439,7 @@ public class clsPostProcess
 
         // Waits until the queue is empty and no write is in progress before cancelling the writer.
         // If no SS file was ever produced, or the run is cancelled, it does not wait.
-        while ((!m_killSSwriteJob || m_queueSS.Lenght != 0) && matchingArray.atleastoneSSfile && !cancellationToken.IsCancellationRequested) { Thread.Sleep(1); }
+        while ((!m_killSSwriteJob || m_queueSS.Length != 0) && matchingArray.atleastoneSSfile && !cancellationToken.IsCancellationRequested) { Thread.Sleep(1); }
         m_SSwriteCts.Cancel();
     }
 

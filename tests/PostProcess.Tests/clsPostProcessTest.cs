@@ -147,9 +147,9 @@ public class clsPostProcessTest
     public void TheWindowIsTranslatedIntoTheLanguageOfTheArguments()
     {
         frmPostProcess german = NewForm();
-        german.Initalize(new clsPostProcess(new[] { new clsScanFolder(0, 10).scan + ";15;1;10;400" }));
+        german.Initialize(new clsPostProcess(new[] { new clsScanFolder(0, 10).scan + ";15;1;10;400" }));
         frmPostProcess english = NewForm();
-        english.Initalize(new clsPostProcess(new[] { new clsScanFolder(0, 10).scan + ";15;1;10;400;6;1.5;0;ENGLISH" }));
+        english.Initialize(new clsPostProcess(new[] { new clsScanFolder(0, 10).scan + ";15;1;10;400;6;1.5;0;ENGLISH" }));
 
         Assert.Equal("Verbleibende Zeit:", german.Controls.Find("lblTime", true)[0].Text);
         Assert.Equal("Falsche Parameter: '", german.Controls.Find("strWrongParams", true)[0].Text);

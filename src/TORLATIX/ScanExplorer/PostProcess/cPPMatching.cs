@@ -46,13 +46,13 @@ namespace TORLATIX.ScanExplorer.PostProcess
         /// threshold, its X is within deviationglobal of the median, and it is within
         /// deviationlocal of at least one neighbour.
         /// </summary>
-        public bool IsOutlier(int median, cPPMatching left, cPPMatching reight)
+        public bool IsOutlier(int median, cPPMatching left, cPPMatching right)
         {
             // Comparisons are strict, so a deviation exactly equal to the limit fails, e.g. with a
             // median of 40 and a limit of 15 an X of 55 is rejected.
             if (m_probability > m_config.probability && (Math.Abs(m_searchresult.X - median) < m_config.deviationglobal))
             { 
-                if (Math.Abs(left.searchresult.X - m_searchresult.X) < m_config.deviationlocal || Math.Abs(m_searchresult.X - reight.searchresult.X) < m_config.deviationlocal)
+                if (Math.Abs(left.searchresult.X - m_searchresult.X) < m_config.deviationlocal || Math.Abs(m_searchresult.X - right.searchresult.X) < m_config.deviationlocal)
                 { 
                     return true;
                 }

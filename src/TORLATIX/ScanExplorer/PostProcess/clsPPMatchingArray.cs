@@ -213,12 +213,12 @@ namespace TORLATIX.ScanExplorer.PostProcess
                 m_config.distMMend = m_config.distMMbegin + m_config.SSwidth / m_config.pixelPerMM;
                 // Converts the SSwidth span in millimetres into output pixels, in proportion to
                 // the distance covered so far by actualwidth.
-                int screshotheight = (int)(m_config.actualwidth * (m_config.distMMend - m_config.distMMbegin) / (m_config.distMM - m_config.distMMbegin + (clsPPImages.m_image2original.width - m_config.overlap / 2) / (m_config.pixelPerMM)));
+                int screenshotheight = (int)(m_config.actualwidth * (m_config.distMMend - m_config.distMMbegin) / (m_config.distMM - m_config.distMMbegin + (clsPPImages.m_image2original.width - m_config.overlap / 2) / (m_config.pixelPerMM)));
                 // If the next screenshot needs more pixels than are ready, the buffer is grown to
                 // screenshot height plus two stripe widths instead of cutting early.
-                if (screshotheight > (m_config.actualwidth - clsPPImages.m_image2original.width)) //don't crop, extend image!
+                if (screenshotheight > (m_config.actualwidth - clsPPImages.m_image2original.width)) //don't crop, extend image!
                 {
-                    clsBMP newoutput = new clsBMP(screshotheight + 2 * clsPPImages.m_image2original.width, clsPPImages.m_output.height);
+                    clsBMP newoutput = new clsBMP(screenshotheight + 2 * clsPPImages.m_image2original.width, clsPPImages.m_output.height);
                     newoutput.FillImage(clsPPImages.m_output);
                     clsPPImages.m_output = newoutput;
                 }
@@ -226,14 +226,14 @@ namespace TORLATIX.ScanExplorer.PostProcess
                 {
                     // The queued object gets its own copy of the output, because the buffer is
                     // overwritten right after this call.
-                    queueout.Produce(new clsPPOutputImageObject(new clsBMP(clsPPImages.m_output), new Rectangle(0, 0, screshotheight, clsPPImages.m_output.height), m_config.SSwidth, m_config.filenumber, (int)m_config.distMMbegin, (int)m_config.distMMend, m_config.sharpen, m_config.path, m_config.compression));
+                    queueout.Produce(new clsPPOutputImageObject(new clsBMP(clsPPImages.m_output), new Rectangle(0, 0, screenshotheight, clsPPImages.m_output.height), m_config.SSwidth, m_config.filenumber, (int)m_config.distMMbegin, (int)m_config.distMMend, m_config.sharpen, m_config.path, m_config.compression));
 
                     //do not wait until act. output is written, just prepare for the next output
                     m_config.distMMbegin = m_config.distMMend;
                     m_config.filenumber++;
 
-                    clsPPImages.m_output.CopyRegion(new Rectangle(screshotheight, 0, m_config.actualwidth - screshotheight, clsPPImages.m_output.height), new Point(0, 0));
-                    m_config.actualwidth -= screshotheight;
+                    clsPPImages.m_output.CopyRegion(new Rectangle(screenshotheight, 0, m_config.actualwidth - screenshotheight, clsPPImages.m_output.height), new Point(0, 0));
+                    m_config.actualwidth -= screenshotheight;
                     m_atleastoneSSfile = true;
                 }
             }
@@ -801,13 +801,13 @@ namespace TORLATIX.ScanExplorer.PostProcess
             float skip = width / maxwidth;
             float skipOffset = width / maxwidth / 2;
             opticalflow = new PointF[height, yBuckets];
-            float traslation = 0;
+            float translation = 0;
             float yValue = 0;
             for (int i = 0; i < height; i++)
             {
                 // The row's y shift is spread linearly across the columns: zero at the rightmost
                 // column, the full shift at column 0.
-                traslation = lastline[i].Y / (yBuckets - 1);
+                translation = lastline[i].Y / (yBuckets - 1);
                 maxwidth = width - lastline[i].X;
                 skip = width / maxwidth;
                 skipOffset = width / maxwidth / 2;
@@ -821,7 +821,7 @@ namespace TORLATIX.ScanExplorer.PostProcess
                     {
                         opticalflow[i, j].X = opticalflow[i, j + 1].X - skip;
                     }
-                    yValue = i - ((yBuckets - 1) - j) * traslation;
+                    yValue = i - ((yBuckets - 1) - j) * translation;
                     // Y wraps cyclically into [0, height].
                     if (yValue < 0)
                     {

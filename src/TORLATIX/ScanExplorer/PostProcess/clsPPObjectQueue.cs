@@ -15,7 +15,7 @@ namespace TORLATIX.ScanExplorer.PostProcess
 
         private Queue queue = new Queue();
 
-        public int Lenght
+        public int Length
         {
             get { return queue.Count; }
         }

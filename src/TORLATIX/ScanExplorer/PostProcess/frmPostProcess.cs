@@ -64,9 +64,9 @@ namespace TORLATIX.ScanExplorer.PostProcess
 		/// Initializes the Form with the post process object and add event handlers
 		/// </summary>
 		/// <param name="PostProcess">The post process object to initialize the form with</param>
-		public void Initalize(clsPostProcess PostProcess)
+		public void Initialize(clsPostProcess PostProcess)
 		{
-			// Initalize must run before Application.Run, because Load and Closing use m_PP.
+			// Initialize must run before Application.Run, because Load and Closing use m_PP.
 			this.m_PP = PostProcess;
 			this.m_PP.UpdateFilename += new clsPostProcess.UpdateFilenameDelegate (this.UpdateFilename);
 			this.m_PP.UpdateQuality += new clsPostProcess.UpdateQualityDelegate (this.UpdateQuality);
@@ -540,7 +540,7 @@ namespace TORLATIX.ScanExplorer.PostProcess
 			// The constructor receives the raw arguments. Whether they were valid shows later in
 			// initDone during Load.
 			clsPostProcess PostProcess = new clsPostProcess (Args);
-			frmPostProcessForm.Initalize (PostProcess);
+			frmPostProcessForm.Initialize (PostProcess);
 			Application.Run(frmPostProcessForm);
 		}
 
@@ -566,7 +566,7 @@ namespace TORLATIX.ScanExplorer.PostProcess
 		
 		private void chkSharpen_CheckedChanged(object sender, System.EventArgs e)
 		{
-			// This dereferences config without the null check that Initalize makes, so config must
+			// This dereferences config without the null check that Initialize makes, so config must
 			// exist whenever the box can be toggled.
 			this.m_PP.config.sharpen = chkSharpen.Checked;
 		}
