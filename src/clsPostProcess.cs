@@ -93,11 +93,11 @@ public class clsPostProcess
 
         if (Args.Length >= 1)
         {
-            string[] tmp = m_arguments.Split(";".ToCharArray());
+            string[] parameters = m_arguments.Split(";".ToCharArray());
 
-            if (tmp.Length >= 5)
+            if (parameters.Length >= 5)
             {
-                m_config = new clsPPConfigParams(tmp);
+                m_config = new clsPPConfigParams(parameters);
 
                 if (m_config.logfile != StreamWriter.Null && m_config.path.Length > 0 && m_config.overlap > 0 && m_config.pixelPerMM > 0 && m_config.compression >= 0 && m_config.SSwidth > 0 && m_config.startangle > 0 && m_config.waterwidth > 0)
                 {

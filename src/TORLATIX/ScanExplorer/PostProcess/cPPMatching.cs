@@ -42,11 +42,11 @@ namespace TORLATIX.ScanExplorer.PostProcess
             m_config = config;
         }
         /// <summary>
-        /// Despite the name, returns true when the match is accepted: its probability is above the
-        /// threshold, its X is within deviationglobal of the median, and it is within
-        /// deviationlocal of at least one neighbour.
+        /// True when the match is accepted: its probability is above the threshold, its X is within
+        /// deviationglobal of the median, and it is within deviationlocal of at least one
+        /// neighbour.
         /// </summary>
-        public bool IsOutlier(int median, cPPMatching left, cPPMatching right)
+        public bool IsInlier(int median, cPPMatching left, cPPMatching right)
         {
             // Comparisons are strict, so a deviation exactly equal to the limit fails, e.g. with a
             // median of 40 and a limit of 15 an X of 55 is rejected.

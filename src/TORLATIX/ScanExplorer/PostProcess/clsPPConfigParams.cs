@@ -157,38 +157,38 @@ namespace TORLATIX.ScanExplorer.PostProcess
         public string language { get { return m_language; } }
 
 
-        public clsPPConfigParams(string[] temp)
+        public clsPPConfigParams(string[] parameters)
         {
             // Positional settings: path, half overlap, pixel per mm, compression, side-scan width;
             // then start angle, water width, sharpen flag; then language. Shorter arrays leave the
             // later fields at their defaults.
-            if (temp.Length >= 5)
+            if (parameters.Length >= 5)
             {
-                m_path = temp[0].ToString();
+                m_path = parameters[0].ToString();
                 // The setting holds half the overlap, so the stored value is doubled; an input of
                 // 15 gives an overlap of 30 pixels.
-                m_overlap = 2 * clsNum.ToInt(temp[1]);
-                m_PixelPerMM = (float)clsNum.ToDbl(temp[2]);
-                m_compression = clsNum.ToInt(temp[3]);
-                m_SSwidth = clsNum.ToInt(temp[4]);
+                m_overlap = 2 * clsNum.ToInt(parameters[1]);
+                m_PixelPerMM = (float)clsNum.ToDbl(parameters[2]);
+                m_compression = clsNum.ToInt(parameters[3]);
+                m_SSwidth = clsNum.ToInt(parameters[4]);
             }
-            if (temp.Length >= 8)
+            if (parameters.Length >= 8)
             {
-                m_startangle = clsNum.ToInt(temp[5]);
-                m_waterwidth = (float)clsNum.ToDbl(temp[6]);
+                m_startangle = clsNum.ToInt(parameters[5]);
+                m_waterwidth = (float)clsNum.ToDbl(parameters[6]);
                 // Any non-zero integer turns sharpening on; 0 or a value that parses to 0 leaves
                 // it off.
-                m_sharpen = Convert.ToBoolean(clsNum.ToInt(temp[7]));
+                m_sharpen = Convert.ToBoolean(clsNum.ToInt(parameters[7]));
             }
-            if (temp.Length >= 9)
+            if (parameters.Length >= 9)
             {
-                m_language = temp[8].Trim();
+                m_language = parameters[8].Trim();
             }
             else
             {
                 // With exactly 8 fields the start angle, water width and sharpen flag were already
                 // read, so only the language and axial rotation get defaults here.
-                if (temp.Length < 8)
+                if (parameters.Length < 8)
                 {
                     m_startangle = 6;
                     m_waterwidth = 1.5f;
@@ -236,7 +236,7 @@ namespace TORLATIX.ScanExplorer.PostProcess
             m_numberofTemplates = 30; //default
             m_searchheight = 36; //default
             // The search area is 20 pixels wider than the doubled overlap, so it depends on
-            // temp[1] having been read first.
+            // parameters[1] having been read first.
             m_searchwidth = m_overlap + 20; //default   
             m_space = 10; //default
             m_writeLogFiles = false;
@@ -249,7 +249,7 @@ namespace TORLATIX.ScanExplorer.PostProcess
             m_distMM = 0;
             m_notranslation = false;
             // Minimum match probability, plus the global and local deviations in pixels, that
-            // IsOutlier applies to each match.
+            // IsInlier applies to each match.
             m_probability = 0.9f;
             m_deviationglobal = 15;
             m_deviationlocal = 5;

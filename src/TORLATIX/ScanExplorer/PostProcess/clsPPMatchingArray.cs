@@ -269,20 +269,20 @@ namespace TORLATIX.ScanExplorer.PostProcess
                 if (m_match[i].template.Y == 0) m_match[i].m_probability = 0;
                 else if (i == 0)
                 {
-                    if (m_match[i].IsOutlier(median, m_match[m_config.numberofTemplates - 1], m_match[i + 1])) correct++;
+                    if (m_match[i].IsInlier(median, m_match[m_config.numberofTemplates - 1], m_match[i + 1])) correct++;
                     else m_match[i].m_probability = 0;
                 }
                 else if (i == m_config.numberofTemplates - 1)
                 {
-                    if (m_match[i].IsOutlier(median, m_match[m_config.numberofTemplates - 2], m_match[0])) correct++;
+                    if (m_match[i].IsInlier(median, m_match[m_config.numberofTemplates - 2], m_match[0])) correct++;
                     else m_match[i].m_probability = 0;
                 }
-                else if (m_match[i].IsOutlier(median, m_match[i - 1], m_match[i + 1])) correct++;
+                else if (m_match[i].IsInlier(median, m_match[i - 1], m_match[i + 1])) correct++;
                 else m_match[i].m_probability = 0;
             }
 
             // Sized by the count of passing matches and filled by the probability threshold. The
-            // two agree: IsOutlier passes only matches above it, and the others were set to 0.
+            // two agree: IsInlier passes only matches above it, and the others were set to 0.
             tvec[] tvector = new tvec[correct];
             int j = 0;
             for (int i = 0; i < m_config.numberofTemplates; i++)
