@@ -248,7 +248,7 @@ public class clsPostProcess
                     int i, index = 0;
                     string newfilename = f.FullName;
                     // The second '_' field of a front-view name is read as its distance.
-                    float distsa = (float)TORLATIX.Core.clsNum.ToDbl(f.Name.Split("_".ToCharArray())[1]);
+                    float distsa = (float)clsNum.ToDbl(f.Name.Split("_".ToCharArray())[1]);
                     // Counts the SA distances below distsa, which gives the index of the first SA
                     // image at or beyond that distance; index never goes past m_numberOfFiles-1.
                     for (i = 0; i < m_numberOfFiles - 1; i++)
@@ -284,7 +284,7 @@ public class clsPostProcess
                 foreach (FileInfo f in dir.GetFiles("tempSS*.*"))
                 {
                     // Renames tempSSxxxx to newSSxxxx by dropping "temp" from the name.
-                    System.IO.File.Move(f.FullName, dir.FullName + "\\new" + f.Name.Substring(4));
+                    File.Move(f.FullName, dir.FullName + "\\new" + f.Name.Substring(4));
                 }
             }
 
@@ -340,10 +340,9 @@ public class clsPostProcess
             // correct axial rotation
             if (m_config.correctAxialRot)
             {
-                int offset = 0;
                 // Search window is 5 + height/180 rows around the last offset, with a limit of
                 // height/4.
-                offset = image2edge.calcShift2Center(lastOffset, 5 + image2edge.height / 180, image2edge.height / 4, m_config.startangle);
+                int offset = image2edge.calcShift2Center(lastOffset, 5 + image2edge.height / 180, image2edge.height / 4, m_config.startangle);
 
                 m_config.WriteToLogfile(offset.ToString() + ";");
 
@@ -364,7 +363,7 @@ public class clsPostProcess
                 // 36000, so 90 rows of a 360-row image gives 9000.
                 m_angleArray[fileindex] = offset * 36000 / image2edge.height;
                 // The distance is read from the image's own name, as InitializeTemplate does.
-                m_distArray[fileindex] = (float)TORLATIX.Core.clsNum.ToDbl(m_filelist[fileindex].Name.Split("_.".ToCharArray())[1]);
+                m_distArray[fileindex] = (float)clsNum.ToDbl(m_filelist[fileindex].Name.Split("_.".ToCharArray())[1]);
 
                 image2original.Shift(offset, m_config.startangle);
                 image2edge = new clsBMP(image2original);
@@ -494,7 +493,7 @@ public class clsPostProcess
         clsPPImages.m_image1original.RGBtoYUV();
 
         // The first '_' or '.' separated field of an SA name is its distance in mm.
-        m_config.distMMbegin = (float)TORLATIX.Core.clsNum.ToDbl(f.Name.Split("_.".ToCharArray())[1]);
+        m_config.distMMbegin = (float)clsNum.ToDbl(f.Name.Split("_.".ToCharArray())[1]);
 
         m_searchzone = new clsPPSearchzone(clsPPImages.m_image1original.width, clsPPImages.m_image1original.height);
         m_searchzone.AutoSearchZone(m_config.startangle, m_config.waterwidth);
@@ -533,7 +532,7 @@ public class clsPostProcess
         Stopwatch sw = new Stopwatch();
         sw.Start();
 
-        m_config.distMM = (float)TORLATIX.Core.clsNum.ToDbl(f.Name.Split("_.".ToCharArray())[1]);
+        m_config.distMM = (float)clsNum.ToDbl(f.Name.Split("_.".ToCharArray())[1]);
         UpdateFilename(f.Name);
 
         clsPPInputImageObject iio = (clsPPInputImageObject)m_queueimages.Consume(m_matchingCts.Token);

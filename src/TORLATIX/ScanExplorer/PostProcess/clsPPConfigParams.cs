@@ -164,7 +164,7 @@ namespace TORLATIX.ScanExplorer.PostProcess
             // later fields at their defaults.
             if (parameters.Length >= 5)
             {
-                m_path = parameters[0].ToString();
+                m_path = parameters[0];
                 // The setting holds half the overlap, so the stored value is doubled; an input of
                 // 15 gives an overlap of 30 pixels.
                 m_overlap = 2 * clsNum.ToInt(parameters[1]);

@@ -316,9 +316,9 @@ namespace TORLATIX.ScanExplorer.PostProcess
                 int y2 = tvector[j + 1].yPos;
                 int dist = y2 - y1;
                 int xsource = tvector[j].vec.X;
-                float slopeX = (float)(tvector[j + 1].vec.X - xsource) / (float)dist;
+                float slopeX = (float)(tvector[j + 1].vec.X - xsource) / dist;
                 int ysource = tvector[j].vec.Y;
-                float slopeY = (float)(tvector[j + 1].vec.Y - ysource) / (float)dist;
+                float slopeY = (float)(tvector[j + 1].vec.Y - ysource) / dist;
                 int n2 = 0;
                 for (int n = y1; n < y2; n++)  // this goes from 0 to dist - 1
                 {
@@ -333,9 +333,9 @@ namespace TORLATIX.ScanExplorer.PostProcess
             // Example: height 1000, last match at row 900, first at 100, gives distlast 200.
             int distlast = clsPPImages.m_image1original.height - y1last + y2last;
             int xsourcelast = tvector[tvector.Length - 1].vec.X;
-            float slopeXlast = (float)(tvector[0].vec.X - xsourcelast) / (float)distlast;
+            float slopeXlast = (float)(tvector[0].vec.X - xsourcelast) / distlast;
             int ysourcelast = tvector[tvector.Length - 1].vec.Y;
-            float slopeYlast = (float)(tvector[0].vec.Y - ysourcelast) / (float)distlast;
+            float slopeYlast = (float)(tvector[0].vec.Y - ysourcelast) / distlast;
             int n3 = 0;
             for (int m = y1last; m < clsPPImages.m_image1original.height; m++)
             {
@@ -505,7 +505,7 @@ namespace TORLATIX.ScanExplorer.PostProcess
                     {
                         number -= height;
                     }
-                    avgcolored += (float)b[number];
+                    avgcolored += b[number];
                 }
                 // The window covers the 81 rows from -rwidth to rwidth.
                 ai1[0, 0, color] = avgcolored / (width2 + 1);
@@ -532,8 +532,8 @@ namespace TORLATIX.ScanExplorer.PostProcess
                     {
                         min -= height;
                     }
-                    avgcolored -= (float)b[max];
-                    avgcolored += (float)b[min];
+                    avgcolored -= b[max];
+                    avgcolored += b[min];
                     ai1[j, 0, color] = avgcolored / (width2 + 1);
                 }
 
@@ -637,7 +637,6 @@ namespace TORLATIX.ScanExplorer.PostProcess
             // more than height anchor values jump by over 40.
             if (samplenumber > 1)
             {
-                changecounter = 0;
                 for (int i = 0; i < height; i++)
                 {
                     for (int n = 0; n < columns; n++)
@@ -652,7 +651,6 @@ namespace TORLATIX.ScanExplorer.PostProcess
             }
             else
             {
-                aio2 = aio;
                 m_aio2 = (float[,,])aio.Clone();
             }
             
@@ -687,8 +685,6 @@ namespace TORLATIX.ScanExplorer.PostProcess
             }
 
             //interplolate between values
-            int temppos0 = positions[0];
-            int temppos1 = positions[columns - 1];
             positions[0] = 1;
             positions[columns - 1] = width;
             for (int color = 0; color < 3; color++)
@@ -706,8 +702,6 @@ namespace TORLATIX.ScanExplorer.PostProcess
                     }
                 }
             }
-            positions[0] = temppos0;
-            positions[columns - 1] = temppos1;
 
             clsPPImages.m_image2original.ChangeBrightness(ai1);                               
             
