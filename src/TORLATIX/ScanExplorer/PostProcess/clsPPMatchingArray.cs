@@ -398,14 +398,14 @@ namespace TORLATIX.ScanExplorer.PostProcess
 
             // Wherever two samples are more than two templates apart, extra sample rows are added
             // evenly between them so the correction does not run across long gaps. Example: dist
-            // 250 with inulldelta2 40 gives add 7, so 6 extra rows spaced 35 apart.
-            int inulldelta2 = 2 * m_config.templatesize;
+            // 250 with maxsamplegap 40 gives add 7, so 6 extra rows spaced 35 apart.
+            int maxsamplegap = 2 * m_config.templatesize;
             for (int i = 0; i < tvector.Length - 1; i++)
             {
                 int dist = tvector[i + 1].yPos - tvector[i].yPos;
-                if (dist > inulldelta2)
+                if (dist > maxsamplegap)
                 {
-                    int add = (int)(Math.Floor(((float)dist / inulldelta2)) + 1);                    
+                    int add = (int)(Math.Floor(((float)dist / maxsamplegap)) + 1);                    
                     for (int j = 1; j < add; j++)
                     {
                         int n = tvector[i].yPos + (dist / add) * j;                        
@@ -419,9 +419,9 @@ namespace TORLATIX.ScanExplorer.PostProcess
             // The same filling for the gap from the last sample to the bottom edge, leaving
             // templatesize rows of space below.
             int dist1 = clsPPImages.m_image1original.height - m_config.templatesize - tvector[tvector.Length - 1].yPos;
-            if (dist1 > inulldelta2)
+            if (dist1 > maxsamplegap)
             {
-                int add = (int)(Math.Floor(((float)dist1 / inulldelta2)) + 1);
+                int add = (int)(Math.Floor(((float)dist1 / maxsamplegap)) + 1);
                 for (int j = 1; j < add; j++)
                 {
                     int n = tvector[tvector.Length - 1].yPos + (dist1 / add) * j;
@@ -433,9 +433,9 @@ namespace TORLATIX.ScanExplorer.PostProcess
 
             // And for the gap from the top edge to the first sample.
             int dist2 = tvector[0].yPos;
-            if (dist2 > inulldelta2)
+            if (dist2 > maxsamplegap)
             {
-                int add = (int)(Math.Floor(((float)dist2 / inulldelta2)) + 1);
+                int add = (int)(Math.Floor(((float)dist2 / maxsamplegap)) + 1);
                 for (int j = 1; j < add; j++)
                 {
                     int n = (dist2 / add) * j;
